@@ -6,12 +6,8 @@ using UnityEngine;
 
 namespace TechnicalTweaks
 {
-    [BepInPlugin("galsato.LightingTweaks", "Lighting Tweaks", "1.0.6")]
-    public class Plugin : BaseUnityPlugin
+    public partial class Plugin : BaseUnityPlugin
     {
-        private Harmony _harmony;
-        internal static ManualLogSource Log;
-        internal static ConfigEntry<bool> ItemLight;
         internal static ConfigEntry<bool> KilnTweak;
         internal static ConfigEntry<bool> CitadelTweak;
         internal static ConfigEntry<bool> CitadelStairsTweak;
@@ -58,26 +54,5 @@ namespace TechnicalTweaks
             new BiomeMoonConfig { Key = "THE KILN", Biome = Biome.BiomeType.Caldera, MoonColorMid = new Color(1f, 0.35f, 0.15f, 0.5f), MoonIntensity = 0.4f,
                 AmbienceStrengthTarget = 0.1f, AmbienceMin = 0.02f },
         };
-
-        private void Awake()
-        {
-            _harmony = new Harmony("galsato.technicaltweaks");
-
-            ItemLight = Config.Bind("Item Lights", "Enable", true, "Enable item light emission. Default: true");
-            KilnTweak = Config.Bind("Biome Tweak", "Kiln", true, "Enable tweaks for Kiln (Needs reload). Default: true");
-            CitadelTweak = Config.Bind("Biome Tweak", "Citadel", true, "Enable tweaks for Citadel (Needs reload). Default: true");
-            CitadelStairsTweak = Config.Bind("Biome Tweak", "Citadel Stairs", false, "Enable tweaks for Citadel Stairs (Needs reload). Default: false");
-            MoonLightEnable = Config.Bind("Moon Shadows", "Enable", true, "Enable Moon light at night. Default: true");
-            AmbientEnable = Config.Bind("Ambient Darkness", "Enable", true, "Enable per-biome custom darkness. Default: true");
-
-            Log = Logger;
-
-            Patches.AssetBundleRegistry.Initialize();
-            Patches.SmokeMutations.Register();
-            Patches.FogSurfaceMutations.RegisterShaderRule();
-            _harmony.PatchAll();
-
-            Logger.LogInfo("Technical Tweaks loaded successfully!");
-        }
     }
 }

@@ -25,7 +25,7 @@ using static UnityEngine.ParticleSystem;
 namespace TechnicalTweaks
 {
     [BepInPlugin("galsato.LightingTweaks", "Lighting Tweaks", "1.0.8")]
-    public class Plugin : BaseUnityPlugin
+    public partial class Plugin : BaseUnityPlugin
     {
         private Harmony _harmony;
         /// <summary>
@@ -103,6 +103,13 @@ namespace TechnicalTweaks
                 "Disable the faint local light attached to the player character."
             );
 
+            MoonLightEnable = Config.Bind<bool>(
+                "Moon Shadows",
+                "Enable",
+                true,
+                "Enable Moon light at night. Default: true"
+            );
+
             Log = Logger;
 
             // Each helper keeps its own static DebugMode, so the single constant is copied into
@@ -113,6 +120,7 @@ namespace TechnicalTweaks
             TechnicalTweaks.SkyboxLoaderConsts.DebugMode = DebugMode;
             TechnicalTweaks.MutationsConsts.DebugMode = DebugMode;
             TechnicalTweaks.DayNightManager_Start_AngleOffsetZ_Consts.DebugMode = DebugMode;
+            TechnicalTweaks.PlayerLightRemovalConsts.DebugMode = DebugMode;
 
             AssetBundleRegistry.Initialize();
             BundleRegistryConsts.DebugMode = DebugMode;

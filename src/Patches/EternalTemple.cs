@@ -67,7 +67,7 @@ namespace TechnicalTweaks.Patches
             TempleFix();
 
             // Run the stair fix if the tweak is on
-            if (Plugin.CitadelStairsTweak.Value && scene.name.Contains("Level_"))
+            if (Plugin.CitadelStairs.Value && scene.name.Contains("Level_"))
                 TempleStairFix();
         }
         private static void TempleStairFix()

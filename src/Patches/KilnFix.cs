@@ -28,7 +28,7 @@ namespace TechnicalTweaks.Patches
             string sceneName = SceneManager.GetActiveScene().name;
             if (string.IsNullOrEmpty(sceneName)) return;
             if (!sceneName.Contains("Level_")) return;
-            if (!Plugin.KilnTweak.Value) return;
+            if (!Plugin.KilnLightTweaks.Value) return;
             AttachLavaLight();     // light first
             MoveVolcanoSmoke();    // then move the smoke next to it
         }
