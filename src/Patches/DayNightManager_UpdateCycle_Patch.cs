@@ -3,7 +3,9 @@ using UnityEngine;
 
 namespace TechnicalTweaks.Patches
 {
+    // Runs before the ambient postfix, whose new-moon intensity must not be overwritten here.
     [HarmonyPatch(typeof(DayNightManager), "UpdateCycle")]
+    [HarmonyPriority(Priority.High)]
     internal static class DayNightManager_UpdateCycle_Patch
     {
         [HarmonyPostfix]

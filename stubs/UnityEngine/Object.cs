@@ -248,6 +248,7 @@ namespace UnityEngine
                         if (f.GetValue(c) is Object referenced && map.TryGetValue(referenced, out Object remapped))
                             f.SetValue(c, remapped);
             if (parent != null) copy.transform.SetParent(parent, false);
+            else s_roots.Add(copy);
             if (copy.activeInHierarchy) copy.ActiveInHierarchyChanged();
             return copy;
         }
