@@ -58,6 +58,18 @@ namespace TechnicalTweaks.Tests
 
         protected static void Frames(int n = 1) => Game.RunFrames(n);
 
+        /// <summary>The intensities a light takes over a number of tenth-of-a-second frames.</summary>
+        protected static List<float> Intensities(Light light, int frames)
+        {
+            var seen = new List<float>();
+            for (int i = 0; i < frames; i++)
+            {
+                PlayerLoop.RunFrame(0.1f);
+                seen.Add(light.intensity);
+            }
+            return seen;
+        }
+
         protected static DayNightManager Manager => DayNightManager.instance;
 
         /// <summary>Runs the manager's Start once more, as a second scene start would.</summary>

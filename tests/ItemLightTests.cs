@@ -18,18 +18,6 @@ namespace TechnicalTweaks.Tests
             Frames();
         }
 
-        /// <summary>The intensities a light takes over a number of frames.</summary>
-        private static List<float> Intensities(Light light, int frames)
-        {
-            var seen = new List<float>();
-            for (int i = 0; i < frames; i++)
-            {
-                Frames();
-                seen.Add(light.intensity);
-            }
-            return seen;
-        }
-
         [Fact]
         public void CampfireGlow_FlickersWhileStokedAndGoesOffOtherwise()
         {

@@ -165,9 +165,9 @@ namespace TechnicalTweaks.Tests
             Transform source = Assert.Single(flame.transform.Cast<Transform>());
             Light light = source.GetComponent<Light>();
             Assert.Equal(("PyreLightSource", new Color(0.65f, 0f, 1f, 1f)), (source.name, light.color));
-            var seen = new HashSet<float>();
-            for (int i = 0; i < 10; i++) { Frames(); seen.Add(light.intensity); }
-            Assert.True(seen.Count > 1 && seen.All(v => v >= 9f - 1e-4f && v <= 11f + 1e-4f));
+            List<float> seen = Intensities(light, 30);
+            Assert.All(seen, i => Assert.InRange(i, 9f - 1e-4f, 11f + 1e-4f));
+            Assert.True(seen.Distinct().Count() > 1);
         }
 
         [Fact]

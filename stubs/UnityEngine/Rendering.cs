@@ -197,7 +197,6 @@ namespace UnityEngine
         public float GetFloat(string name) => _props.TryGetValue(Shader.PropertyToID(name), out object v) && v is float f ? f : 0f;
         public void SetColor(string name, Color value) => _props[Shader.PropertyToID(name)] = value;
         public void SetColor(int nameID, Color value) => _props[nameID] = value;
-        public Color GetColor(string name) => _props.TryGetValue(Shader.PropertyToID(name), out object v) && v is Color c ? c : Color.clear;
         public void SetVector(string name, Vector4 value) => _props[Shader.PropertyToID(name)] = value;
         public void SetTexture(string name, Texture value) => _props[Shader.PropertyToID(name)] = value;
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);

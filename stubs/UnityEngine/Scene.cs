@@ -80,7 +80,6 @@ namespace UnityEngine
     {
         private static void Write(string level, object message) => Console.WriteLine($"[{level,-7}:{"Unity Log",10}] {message}");
 
-        public static void Log(object message) => Write("Info", message);
         public static void LogWarning(object message) => Write("Warning", message);
         public static void LogError(object message) => Write("Error", message);
     }
