@@ -132,6 +132,17 @@ namespace TechnicalTweaks.Tests
             Frames();
             Assert.Equal(53f, bubbles.transform.position.y, 3);
             Assert.Single(bubbles.GetComponents<LavaBubblesYTracker>());
+
+            Load("Level_1");
+            GameObject off = Make(Caldera + "/Lava Bubbles");
+            tracker = off.AddComponent<PlayerTrackParticles>();
+            tracker.enabled = false;
+            source = Add<ParticleSystem>(Caldera + "/Lava Bubbles/Bubbles");
+            source.gameObject.SetActive(false);
+            off.SetActive(false);
+            Frames();
+            Assert.True(off.activeSelf && tracker.enabled && source.gameObject.activeSelf);
+            Assert.Equal((1.5f, 60), (source.main.simulationSpeed, source.main.maxParticles));
         }
 
         [Theory]

@@ -23,6 +23,7 @@ namespace TechnicalTweaks.Patches
         {
             var src = GameObject.Find(
                 "Map/Biome_4/Caldera/Volcano/Caldera_Segment/Lava Bubbles");
+            if (src == null) src = FindByName("Lava Bubbles");
             if (src == null)
             {
                 return;
