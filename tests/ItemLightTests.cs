@@ -157,6 +157,12 @@ namespace TechnicalTweaks.Tests
             placed.AddComponent<PhotonView>();
             placed.AddComponent<Item>();
             Assert.Null(placed.GetComponent<Light>());
+
+            Set(Plugin.ItemLight, false);
+            GameObject dark = Make("Other/Pivot/FakeNapBerry");
+            Add<SFX_PlayOneShot>("Other/Pivot/Sound");
+            Frames();
+            Assert.Null(dark.GetComponent<Light>());
         }
     }
 }

@@ -24,6 +24,7 @@ namespace TechnicalTweaks.Patches
         [HarmonyPostfix]
         private static void AttachToFakeNapBerry(SFX_PlayOneShot __instance)
         {
+            if (!Plugin.ItemLight.Value) return;
             // The sound object must have a parent named "Pivot"; the berry is then looked up as a
             // direct child of that parent, which makes it a sibling of the sound object.
             if (__instance == null || __instance.transform.parent == null) return;
