@@ -64,6 +64,8 @@ namespace TechnicalTweaks.Patches
                         string shortName = asset.name;
                         if (!_assets.ContainsKey(shortName)) _assets[shortName] = asset;
                     }
+                    // Release the bundle file so the mod that owns it can still load it; the assets stay loaded.
+                    bundle.Unload(false);
                 }
                 catch (Exception ex)
                 {

@@ -74,6 +74,13 @@ namespace UnityEngine
             _assets.FirstOrDefault(a => a.Path == name.ToLowerInvariant() || a.Asset.name == name).Asset;
 
         public T[] LoadAllAssets<T>() where T : Object => _assets.Select(a => a.Asset).OfType<T>().ToArray();
+
+        /// <summary>Releases the bundle; the assets loaded from it are destroyed only when asked.</summary>
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects) foreach ((string _, Object asset) in _assets) Destroy(asset);
+            _assets.Clear();
+        }
     }
 
     public static class Debug
