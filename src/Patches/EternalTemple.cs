@@ -101,7 +101,6 @@ namespace TechnicalTweaks.Patches
             if (gloom == null)
             {
                 Plugin.Log.LogWarning("[EternalTemple] 'SleepyFog (1)' not found");
-                return;
             }
             else
             {
