@@ -3,7 +3,9 @@
  * them in three places: directly into the segments' backing field after map setup, on every read
  * of a segment's profile in Level_ scenes, and through SwapProfile for other callers. Lookups go
  * through AssetBundleRegistry and are cached by full asset name until ClearCache, misses included.
- * Register only supplies the logger; without it, debug messages are dropped.
+ * Register only supplies the logger; without it, debug messages are dropped. ProfileLoaderConsts
+ * holds the lookup tables that tie biome names to day-night profile asset names, and the scene
+ * prefix that limits the sky patches to game levels.
  */
 using System;
 using System.Collections.Generic;
@@ -15,6 +17,54 @@ using Zorro.Core;
 
 namespace TechnicalTweaks
 {
+    public static class ProfileLoaderConsts
+    {
+        public static bool DebugMode = false;
+
+        public const string DefaultSuffix = "1";
+
+        /// <summary>
+        /// Both skybox patches skip any active scene whose name does not start with this prefix.
+        /// </summary>
+        public const string ScenePrefix = "Level_";
+
+        /// <summary>
+        /// Maps a biome name to its profile asset name; Beach uses BaseProfile and Roots uses
+        /// ColonyProfile.
+        /// </summary>
+        public static readonly Dictionary<string, string> BiomeToProfileAsset = new Dictionary<string, string>
+        {
+            { "Beach",   "BaseProfile" },
+            { "Tropics", "TropicsProfile" },
+            { "Roots",   "ColonyProfile" },
+            { "Alpine",  "AlpineProfile" },
+            { "Mesa",    "MesaProfile" },
+            { "Caldera", "CalderaProfile" },
+            { "Swamp",   "SwampProfile" },
+            { "Volcano", "VolcanoProfile" },
+            { "Temple",  "TempleProfile" },
+            { "Void",    "VoidProfile" },
+        };
+
+        /// <summary>
+        /// Works in the reverse direction by substring: a profile whose name contains the first
+        /// value counts as that biome, so a name containing Colony maps to Roots.
+        /// </summary>
+        public static readonly (string NameContains, string Biome)[] VanillaNameMatchers = new (string, string)[]
+        {
+            ("BaseProfile", "Beach"),
+            ("Tropics",     "Tropics"),
+            ("Colony",      "Roots"),
+            ("Alpine",      "Alpine"),
+            ("Mesa",        "Mesa"),
+            ("Caldera",     "Caldera"),
+            ("Swamp",       "Swamp"),
+            ("Volcano",     "Volcano"),
+            ("Temple",      "Temple"),
+            ("Void",        "Void"),
+        };
+    }
+
     /// <summary>
     /// Swaps vanilla DayNightProfiles for bundle DayNightProfiles at both DayNightManager-side
     /// touchpoints (<c>MapHandler.InitializeMap</c> level-start, <c>DayNightManager.BlendProfiles</c>)

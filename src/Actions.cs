@@ -1,9 +1,8 @@
 /*
- * Holds lookup tables that tie biome names to day-night profile asset names, the scene prefix that
- * limits the sky patches to game levels, and a family of small reusable actions. The actions
- * modify materials, renderers, particle systems, spawned prefabs, the skybox and fog. Each action
- * carries its settings in public fields; a caller passes candidate objects to Apply, and the
- * action works only when the candidate has the runtime type it handles and otherwise does nothing.
+ * A family of small reusable actions. The actions modify materials, renderers, particle systems,
+ * spawned prefabs, the skybox and fog. Each action carries its settings in public fields; a caller
+ * passes candidate objects to Apply, and the action works only when the candidate has the runtime
+ * type it handles and otherwise does nothing.
  * Scene-wide settings go through ApplyStatic with a target name, and Describe gives each action a
  * short label.
  */
@@ -14,54 +13,6 @@ using UnityEngine.SceneManagement;
 
 namespace TechnicalTweaks
 {
-    public static class ProfileLoaderConsts
-    {
-        public static bool DebugMode = false;
-
-        public const string DefaultSuffix = "1";
-
-        /// <summary>
-        /// Both skybox patches skip any active scene whose name does not start with this prefix.
-        /// </summary>
-        public const string ScenePrefix = "Level_";
-
-        /// <summary>
-        /// Maps a biome name to its profile asset name; Beach uses BaseProfile and Roots uses
-        /// ColonyProfile.
-        /// </summary>
-        public static readonly Dictionary<string, string> BiomeToProfileAsset = new Dictionary<string, string>
-        {
-            { "Beach",   "BaseProfile" },
-            { "Tropics", "TropicsProfile" },
-            { "Roots",   "ColonyProfile" },
-            { "Alpine",  "AlpineProfile" },
-            { "Mesa",    "MesaProfile" },
-            { "Caldera", "CalderaProfile" },
-            { "Swamp",   "SwampProfile" },
-            { "Volcano", "VolcanoProfile" },
-            { "Temple",  "TempleProfile" },
-            { "Void",    "VoidProfile" },
-        };
-
-        /// <summary>
-        /// Works in the reverse direction by substring: a profile whose name contains the first
-        /// value counts as that biome, so a name containing Colony maps to Roots.
-        /// </summary>
-        public static readonly (string NameContains, string Biome)[] VanillaNameMatchers = new (string, string)[]
-        {
-            ("BaseProfile", "Beach"),
-            ("Tropics",     "Tropics"),
-            ("Colony",      "Roots"),
-            ("Alpine",      "Alpine"),
-            ("Mesa",        "Mesa"),
-            ("Caldera",     "Caldera"),
-            ("Swamp",       "Swamp"),
-            ("Volcano",     "Volcano"),
-            ("Temple",      "Temple"),
-            ("Void",        "Void"),
-        };
-    }
-
     // Each Action matches the candidate by type internally; non-matching runtime types are no-ops.
     abstract class Action
     {
