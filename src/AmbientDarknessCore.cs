@@ -53,8 +53,8 @@ namespace TechnicalTweaks
 
             _vanillaBrightness = Shader.GetGlobalFloat(BrightnessID);
             // Example: the global reads 0.3 while the factor is 0.5, so the stored baseline is
-            // 0.6. A later Apply at alpha 0 (t_ = 1, factor 0.5) writes 0.6 × 0.5 = 0.3 again
-            // instead of 0.15. Brightness is not divided because Apply never scales it.
+            // 0.6. A later Apply at alpha 0 (baselineWeight = 1, factor 0.5) writes 0.6 × 0.5 =
+            // 0.3 again instead of 0.15. Brightness is not divided because Apply never scales it.
             _vanillaAmbienceStrength = Shader.GetGlobalFloat(AmbienceStrengthID) / inverseMultiplier;
             _vanillaAmbienceMin = Shader.GetGlobalFloat(AmbienceMinID) / inverseMultiplier;
             if (_vanillaBrightness <= 0.001f) _vanillaBrightness = FallbackBrightness;
@@ -111,11 +111,11 @@ namespace TechnicalTweaks
 
             // Distance of alpha from 0.5, scaled to 0..1. Alpha 0.5 gives 0 (pure dusk config),
             // alpha 0 or 1 gives 1 (pure baseline), and alpha 0.75 gives 0.5 (halfway).
-            float t_ = Mathf.Abs(alpha * 2f - 1f);
+            float baselineWeight = Mathf.Abs(alpha * 2f - 1f);
 
-            float Brightness = Mathf.Lerp(config.DuskBrightness, _vanillaBrightness, t_);
-            float AmbienceStrength = Mathf.Lerp(config.DuskAmbienceStrength, _vanillaAmbienceStrength, t_);
-            float AmbienceMin = Mathf.Lerp(config.DuskAmbienceMin, _vanillaAmbienceMin, t_);
+            float Brightness = Mathf.Lerp(config.DuskBrightness, _vanillaBrightness, baselineWeight);
+            float AmbienceStrength = Mathf.Lerp(config.DuskAmbienceStrength, _vanillaAmbienceStrength, baselineWeight);
+            float AmbienceMin = Mathf.Lerp(config.DuskAmbienceMin, _vanillaAmbienceMin, baselineWeight);
 
             if (inverseMultiplier != 1.0f)
             {

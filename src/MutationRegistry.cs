@@ -124,12 +124,12 @@ namespace TechnicalTweaks
                 // Only StaticSelector rules run here. StaticSelector overrides no Find method, so
                 // the other Apply methods find no targets for these rules, and they run only in
                 // this method.
-                if (!(rule.Selector is StaticSelector static_)) continue;
+                if (!(rule.Selector is StaticSelector staticSelector)) continue;
                 foreach (var action in rule.Actions)
                 {
                     // The action receives the selector's Target string in place of an object, and
                     // it runs once per rule, not once per match.
-                    action.ApplyStatic(static_.Target);
+                    action.ApplyStatic(staticSelector.Target);
                     total++;
                 }
             }

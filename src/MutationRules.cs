@@ -35,8 +35,8 @@ namespace TechnicalTweaks
         /// </summary>
         private static void RegisterSmokeParticle()
         {
-            var crisp = AssetBundleRegistry.GetShader("SmokeParticleSimpleURP");
-            if (crisp == null)
+            var smoke = AssetBundleRegistry.GetShader("SmokeParticleSimpleURP");
+            if (smoke == null)
             {
                 Plugin.Log.LogWarning("[MutationRules] 'SmokeParticleSimpleURP' not found.");
                 return;
@@ -45,7 +45,7 @@ namespace TechnicalTweaks
             // Shader names that contain "SmokeParticleSimple" match, unless they also contain
             // "Shader Graphs/". The _ShadowStr override is appended after the swap, so it is set
             // on the material once it already uses the new shader.
-            Mutation.ReplaceShader("SmokeParticleSimple", crisp)
+            Mutation.ReplaceShader("SmokeParticleSimple", smoke)
                 .ExcludeShaderNameContaining("Shader Graphs/")
                 .WithOverride("_ShadowStr", 0.48f)
                 .Register();

@@ -137,12 +137,12 @@ namespace TechnicalTweaks.Patches
             else
             {
                 // Applied to Light object, not the zone
-                var specialDayLightObjChild = specialDayLightObj.GetComponent<Light>();
+                var specialDayLightComp = specialDayLightObj.GetComponent<Light>();
 
-                if (specialDayLightObjChild == null)
+                if (specialDayLightComp == null)
                     return;
 
-                specialDayLightObjChild.shadows = LightShadows.Soft;
+                specialDayLightComp.shadows = LightShadows.Soft;
 
                 var day = zone.GetComponent<SpecialDayZone>();
 
@@ -159,16 +159,16 @@ namespace TechnicalTweaks.Patches
 
                     // Reposition and resize the Special Day Zone for the Peak
                     const string specialDayPeakPath = "Map/Biome_4/Gloom/Temple_Segment/Peak/SpecialDay Peak";
-                    var speacialDayPeak = GameObject.Find(specialDayPeakPath);
+                    var specialDayPeak = GameObject.Find(specialDayPeakPath);
 
-                    if (speacialDayPeak == null)
+                    if (specialDayPeak == null)
                         return;
 
-                    speacialDayPeak.transform.localPosition = new Vector3(7.5f, 1210f, 1912.9f);
-                    var speacialDayPeakComp = speacialDayPeak.GetComponent<SpecialDayZone>();
-                    speacialDayPeakComp.bounds = new Bounds(new Vector3(-5.8f, 1210f, 2142.78f), new Vector3(300f, 100f, 400f));
-                    speacialDayPeakComp.outerBounds = new Bounds(new Vector3(-5.8f, 1210f, 2142.78f), new Vector3(300, 110f, 400f));
-                    speacialDayPeakComp.blendSize = 20f;
+                    specialDayPeak.transform.localPosition = new Vector3(7.5f, 1210f, 1912.9f);
+                    var specialDayPeakZone = specialDayPeak.GetComponent<SpecialDayZone>();
+                    specialDayPeakZone.bounds = new Bounds(new Vector3(-5.8f, 1210f, 2142.78f), new Vector3(300f, 100f, 400f));
+                    specialDayPeakZone.outerBounds = new Bounds(new Vector3(-5.8f, 1210f, 2142.78f), new Vector3(300, 110f, 400f));
+                    specialDayPeakZone.blendSize = 20f;
                 }
             }
         }
