@@ -18,8 +18,7 @@ namespace TechnicalTweaks.Patches
         /// </summary>
         private static void Postfix(Campfire __instance)
         {
-            bool isLit = __instance.state == Campfire.FireState.Stoked;
-            bool shouldGlow = isLit;
+            bool shouldGlow = __instance.state == Campfire.FireState.Stoked;
 
             Transform glowTransform = __instance.transform.Find("TT_CampfireGlow");
 

@@ -25,10 +25,7 @@ namespace TechnicalTweaks.Patches
             __instance.BandFogDebug = Shader.GetGlobalFloat(__instance.getShaderValue(DayNightManager.ShaderParams.BandFog));
             __instance.SunSizeDebug = Shader.GetGlobalFloat(__instance.getShaderValue(DayNightManager.ShaderParams.SunSize));
 
-            float lockedTime = LOCKED_TIME;
-
-
-            __instance.timeOfDay = lockedTime;
+            __instance.timeOfDay = LOCKED_TIME;
 
             if (PhotonNetwork.IsMasterClient)
             {
@@ -41,7 +38,7 @@ namespace TechnicalTweaks.Patches
                         photonView.RPC("RPCA_SyncTime", RpcTarget.All, new object[]
                         {
                             __instance.dayCount,
-                            lockedTime
+                            LOCKED_TIME
                         });
                     }
                     __instance.syncTimer = 0f;

@@ -28,7 +28,6 @@ namespace TechnicalTweaks.Patches
         private static void Postfix()
         {
             Transform[] allTransforms = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            int changed = 0;
 
             foreach (Transform t in allTransforms)
             {
@@ -52,7 +51,6 @@ namespace TechnicalTweaks.Patches
                 if (renderer.shadowCastingMode != ShadowCastingMode.Off)
                 {
                     renderer.shadowCastingMode = ShadowCastingMode.Off;
-                    changed++;
                 }
             }
         }
