@@ -155,7 +155,7 @@ namespace TechnicalTweaks
             // Applies only while sun alpha is below the threshold, the same range in which the
             // ambient factor is below 1. A fixed intensity is set on every such call.
             if (isNewMoon && alpha < NewMoonAlphaThreshold && dnm.moon != null)
-                dnm.moon.intensity = 0.015f;
+                dnm.moon.intensity = Plugin.MoonIntensityMin;
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace TechnicalTweaks
                 case "Vanilla":     return "1";
                 case "Vanilla+":    return "2";
                 case "Expanded":    return "3";
-                default:            return "1";
+                default:            return ProfileLoaderConsts.DefaultSuffix;
             }
         }
 

@@ -40,8 +40,8 @@ namespace TechnicalTweaks
             }
 
             bool expanded = variant == "Expanded";
-            string matName    = expanded ? "Skybox3" : "Skybox2";
-            string shaderName = expanded ? "Lit Clouds Sky (Clean) Halo" : "Lit Clouds Sky (Clean) Plus";
+            string matName    = expanded ? SkyboxLoaderConsts.ExpandedMaterial : SkyboxLoaderConsts.VanillaPlusMaterial;
+            string shaderName = expanded ? SkyboxLoaderConsts.ExpandedShader : SkyboxLoaderConsts.VanillaPlusShader;
 
             var mat = AssetBundleRegistry.GetMaterial(matName);
             if (mat == null)

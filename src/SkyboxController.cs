@@ -211,8 +211,8 @@ namespace TechnicalTweaks
             // 0.1 at full alpha. Example: alpha 0.6 gives an InverseLerp of about 0.40 and a halo
             // of about 0.12.
             if (alpha <= 0.5019608f) h = 0f;
-            else if (alpha <= 0.7490196f) h = Mathf.Lerp(0f, 0.3f, Mathf.InverseLerp(0.5019608f, 0.7490196f, alpha));
-            else h = Mathf.Lerp(0.3f, 0.1f, Mathf.InverseLerp(0.7490196f, 1f, alpha));
+            else if (alpha <= 0.7490196f) h = Mathf.Lerp(0f, SkyboxControllerConsts.HaloAmplitude, Mathf.InverseLerp(0.5019608f, 0.7490196f, alpha));
+            else h = Mathf.Lerp(SkyboxControllerConsts.HaloAmplitude, 0.1f, Mathf.InverseLerp(0.7490196f, 1f, alpha));
             _skyboxMat.SetFloat(SkyboxControllerConsts.HaloStrengthID, h);
         }
 
